@@ -13,7 +13,7 @@ namespace SolreTec.Common.Tools
         
         public BgSoundWakeuper()
         {
-            AddEnable();
+            AddEnable(EnableThis);
         }
         
         private void EnableThis()

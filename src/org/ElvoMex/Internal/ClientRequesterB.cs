@@ -70,7 +70,7 @@ namespace org.ElvoMex.Internal
             // after the last outgoing request.
             TcpStats = new TcpStats(100, 30);
             AddLoop(PingSendLoop, 0.3f, -1f, "");
-            _transport = new TelepathyTransport();
+            _transport = new NativeTcpTransport();
         }
         
         public void Init(TcpConfig config, ILog logger)
