@@ -46,6 +46,7 @@ namespace SolreTec.Common
             if (notCachedNames == null || notCachedNames.DeviceIds.Count == 0)
                 return;
             
+            _requesting = true;
             _gameClient
                 .Request(new MwRequest()
                 {
@@ -53,6 +54,7 @@ namespace SolreTec.Common
                     Names = notCachedNames
                 })
                 .ObserveOnMainThread()
+                .Finally(() => _requesting = false)
                 .Subscribe(res =>
                     {
                         // A response without DeviceNames changes nothing and raises no event.

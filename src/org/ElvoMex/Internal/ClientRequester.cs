@@ -29,7 +29,12 @@ namespace org.ElvoMex.Internal
 
         protected virtual void LogResponse(RS response, string color, bool isReply)
         {
-            if (Log.IsDebugEnabled) Log.Debug($"<color={color}>RS {(isReply ? "reply" : "push")}: {response}</color> [{TcpStats}]");
+            if (Log.IsDebugEnabled) Log.Debug($"<color={color}>RS {(isReply ? "reply" : "push")}: {Describe(response)}</color> [{TcpStats}]");
+        }
+
+        protected virtual string Describe(RS response)
+        {
+            return response.ToString();
         }
     }
 }

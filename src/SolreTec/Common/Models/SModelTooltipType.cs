@@ -1,0 +1,7 @@
+namespace SolreTec.Common.Models
+{
+    public enum SModelTooltipType
+    {
+        Lose,
+    }
+}
