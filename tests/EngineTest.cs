@@ -20,7 +20,7 @@ namespace Tests
             org.ElvoMex.Core.Settings.Model.Instance = new DynamicModel();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Engine.Reset();
         }
@@ -33,14 +33,14 @@ namespace Tests
         /// <summary>
         /// Runs frames of real time until done, false when it is not done in time.
         /// </summary>
-        protected static bool RunUntil(Func<bool> done, float seconds = 5, float deltaTime = 0.02f)
+        protected static bool RunUntil(Func<bool> done, float seconds = 5, float deltaTime = 0.02f, int sleepMs = -1)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < end)
             {
                 Engine.Frame(deltaTime);
                 if (done()) return true;
-                Thread.Sleep((int)(deltaTime * 1000));
+                Thread.Sleep(sleepMs < 0 ? (int)(deltaTime * 1000) : sleepMs);
             }
             return false;
         }

@@ -42,10 +42,18 @@ namespace Stubs.GameServer
         private readonly List<(TcpClient client, NetworkStream stream)> _clients = new List<(TcpClient, NetworkStream)>();
         private readonly Dictionary<uint, long> _balances = new Dictionary<uint, long>();
         private readonly Dictionary<uint, ulong> _lastWins = new Dictionary<uint, ulong>();
-        private readonly Random _random = new Random();
+        private readonly Random _random;
         private TcpListener _listener;
         private ulong _stateId = 1;
         private PInstantFruitSlotState _prevState = new PInstantFruitSlotState();
+
+        /// <summary>
+        /// A seed makes the rounds and double-ups repeat; without one they differ every run.
+        /// </summary>
+        public GameServer(int? seed = null)
+        {
+            _random = seed.HasValue ? new Random(seed.Value) : new Random();
+        }
 
         public int Places { get; set; } = 5;
         public long StartBalance { get; set; } = 1000;
@@ -179,6 +187,10 @@ namespace Stubs.GameServer
         {
             lock (_lock)
             {
+                if (request.ConnectionReport != null)
+                {
+                    Log($"connection report: {string.Join(", ", request.ConnectionReport.Problems.Select(p => p.Name))}");
+                }
                 var response = new MwResponse { Trx = request.Trx };
                 lock (_clients) response.PlayersCount = _clients.Count;
                 if (request.RequestFruitSlot != null) response.ResponseFruit = Fruit(request.RequestFruitSlot);

@@ -28,7 +28,8 @@ namespace FruitSlots.InternalFruit
             Client = client;
 
             _modules = new List<AGameClientModule>() {
-                new GameClientFruitSlotModule(model)
+                new GameClientFruitSlotModule(model),
+                new GameClientDoubleModule(model)
             };
         }
 

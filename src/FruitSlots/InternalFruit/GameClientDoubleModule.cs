@@ -6,8 +6,7 @@ using SolreTec.Common.Internal.Middleware;
 namespace FruitSlots.InternalFruit
 {
     /// <summary>
-    /// Takes double responses, but it currently ignores them and is not in the fruit client's
-    /// module list.
+    /// Takes double responses and stores their win in "DoubleWin".
     /// </summary>
     public class GameClientDoubleModule : AGameClientModule
     {
@@ -18,6 +17,7 @@ namespace FruitSlots.InternalFruit
         public override void OnResponseHandler(MwResponse res)
         {
             if(res.ResponseDouble == null) return;
+            Model.Set("DoubleWin", (long)res.ResponseDouble.Win);
         }
     }
 }

@@ -43,6 +43,7 @@ namespace FruitSlots.InternalFruit
             if (res.ResponseFruit.States != null)
             {
                 org.ElvoMex.Core.Settings.Model.Set("States", res.ResponseFruit.States);
+                Model.EventManager.Invoke("OnStateActivated", res.ResponseFruit.States.CurrentState.Id);
             }
         }
 

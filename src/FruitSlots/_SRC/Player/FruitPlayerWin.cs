@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FruitSlots._SRC.FSM_PlayerFruit;
-using FruitSlots._SRC.PlayerShared;
 using org.ElvoMex.Core.Path;
 using org.ElvoMex.Core.Translation;
 using org.ElvoMex.Tools.Anims.AnimCore;
@@ -122,6 +121,8 @@ namespace FruitSlots._SRC.Player
                 _faderAnim.Play();
                 Model.EventManager.Invoke("OnSoundManagerPlay", "sum_appear");
                 _winSumAnim.Play();
+                foreach (var place in win.Places.Where(p => p.Win > 0 && SumSectors.ContainsKey(p.Symbol)))
+                    SumSectors[place.Symbol].Play((long)place.Win);
             }).Wait(_showWinTime).Action(() =>
             {
                 _faderAnim.Stop();
@@ -154,6 +155,7 @@ namespace FruitSlots._SRC.Player
             _currentSpeed = speed;
             _faderAnim.SpeedRate = speed;
             _winSumAnim.SpeedRate = speed;
+            _sumSectorsData.ForEach(s => s.UpdateSpeed(speed));
             var mainModule = _coinsEffect.main;
             mainModule.simulationSpeed = speed;
         }
