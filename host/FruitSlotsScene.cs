@@ -8,7 +8,6 @@ using FruitSlots._SRC.Field;
 using FruitSlots._SRC.FSM_Fruit;
 using FruitSlots._SRC.Player;
 using FruitSlots.InternalFruit;
-using org.ElvoMex.Core.Settings;
 using org.ElvoMex.ToolsWebGL;
 using RocketGame.PilotCommon.Blends;
 using RocketGame.PilotCommon.Components;

@@ -38,6 +38,12 @@ namespace Stubs.GameServer
             ("Cherry", 2), ("Orange", 3), ("Banana", 4), ("Bell", 5), ("Watermelon", 6), ("Grapes", 4), ("Triple", 20), ("Bar", 10),
         };
 
+        private const int Places = 5;
+        /// <summary>
+        /// The chance, 0 to 1, that a round stops on extra lucky sectors.
+        /// </summary>
+        private const double LuckyChance = 0.2;
+
         private readonly object _lock = new object();
         private readonly List<(TcpClient client, NetworkStream stream)> _clients = new List<(TcpClient, NetworkStream)>();
         private readonly Dictionary<uint, long> _balances = new Dictionary<uint, long>();
@@ -55,13 +61,8 @@ namespace Stubs.GameServer
             _random = seed.HasValue ? new Random(seed.Value) : new Random();
         }
 
-        public int Places { get; set; } = 5;
         public long StartBalance { get; set; } = 1000;
         public PInstantFruitSlotInfo Info { get; } = new PInstantFruitSlotInfo { StateName = "fruit", ValueFormat = "N0", Language = "en", Bet = 10 };
-        /// <summary>
-        /// The chance, 0 to 1, that a round stops on extra lucky sectors.
-        /// </summary>
-        public double LuckyChance { get; set; } = 0.2;
         public int Port { get; private set; }
         public Action<string> Log { get; set; } = _ => { };
 

@@ -2,7 +2,6 @@
 // queue with its SynchronizationContext, coroutines, message calls by reflection, scene loading
 // from registered builders and RuntimeInitializeOnLoadMethod. Not Unity's code.
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: the object model (Object, GameObject, Component, Transform,
 // MonoBehaviour). Not Unity's code; only the members the game calls. The frame loop that drives it
 // is in Engine.cs.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 

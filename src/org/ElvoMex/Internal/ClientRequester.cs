@@ -1,5 +1,3 @@
-using Google.Protobuf;
-
 namespace org.ElvoMex.Internal
 {
     public abstract partial class ClientRequester<RQ, RS>

@@ -8,6 +8,8 @@ namespace org.ElvoMex.Tools.Anims.AnimCore
     /// </summary>
     public abstract class AxAnim : MonoBehaviourTool
     {
+        private float _elapsed;
+
         public float SpeedRate { get; set; } = 1;
         public bool IsPlaying { get; private set; }
 
@@ -30,14 +32,12 @@ namespace org.ElvoMex.Tools.Anims.AnimCore
         private void UpdateAnim()
         {
             if (!IsPlaying) return;
-            Apply(Elapsed + Time.deltaTime * SpeedRate);
+            Apply(_elapsed + Time.deltaTime * SpeedRate);
         }
-
-        private float Elapsed { get; set; }
 
         private void Apply(float elapsed)
         {
-            Elapsed = elapsed;
+            _elapsed = elapsed;
             if (!Animate(elapsed)) IsPlaying = false;
         }
 
