@@ -1,7 +1,8 @@
 // Stand-in for the game server: a small TCP server on a loopback port with the game's framing
 // (4-byte little-endian length, PHTTPPacket, gzip when the packet says so). It keeps a balance per
-// place, answers Info, plays bet rounds on a random stop sector with random lucky sectors and its
-// own pay table, doubles or loses a place's last win at random, and names device ids.
+// place, answers Info, and plays a round for every fruit request without Info, bets or none: a
+// random stop sector with random lucky sectors, paid from its own pay table. It doubles or loses a
+// place's last win at random, and names device ids.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -210,8 +211,11 @@ namespace Stubs.GameServer
         private PInstantFruitSlotGameResponse Fruit(PInstantFruitSlotGameRequest request)
         {
             var response = new PInstantFruitSlotGameResponse { Status = PInstantFruitSlotsStatus.PInstantFruitSlotStatusOk };
-            if (request.Info != null) response.Info = Info;
-            if (request.PlaceBet.Count > 0)
+            if (request.Info != null)
+            {
+                response.Info = Info;
+            }
+            else
             {
                 var refused = Refusal(request.PlaceBet);
                 if (refused != null)
