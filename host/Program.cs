@@ -126,7 +126,7 @@ namespace Host
             Console.WriteLine(StatusLine(status));
         }
 
-        public static string StatusLine(string status)
+        private static string StatusLine(string status)
         {
             var model = Settings.Model;
             var state = model.Get<PInstantFruitSlotState>("State");

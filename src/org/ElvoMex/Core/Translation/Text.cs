@@ -15,15 +15,12 @@ namespace org.ElvoMex.Core.Translation
         private static readonly Dictionary<string, Dictionary<string, string>> Tables = Load();
         private static Dictionary<string, string> _current = Table(DefaultLanguage);
 
-        public static string Language { get; private set; } = DefaultLanguage;
-
         /// <summary>
         /// A language the file lacks falls back to the default one.
         /// </summary>
         public static void SetLanguage(string language)
         {
-            Language = string.IsNullOrEmpty(language) || !Tables.ContainsKey(language) ? DefaultLanguage : language;
-            _current = Table(Language);
+            _current = Table(string.IsNullOrEmpty(language) || !Tables.ContainsKey(language) ? DefaultLanguage : language);
         }
 
         public static string Get(string key, params object[] args)
