@@ -55,6 +55,7 @@ namespace Host
         public static void Register(HostSettings settings)
         {
             Engine.RegisterScene(Name, () => Build(settings));
+            Engine.RegisterScene(DisconnectScene.Name, DisconnectScene.Build);
         }
 
         private static void Build(HostSettings settings)

@@ -117,13 +117,14 @@ namespace Host
         private static void PrintStatus()
         {
             var model = Settings.Model;
-            if (model == null || Settings.Fsm?.Current == null) return;
-            var status = $"{Settings.Fsm.Current.StateName}/{model.Get("GameStatus", EFruitGameStatus.Unknown)}";
+            var disconnected = SceneManager.GetActiveScene().name == DisconnectScene.Name;
+            if (!disconnected && (model == null || Settings.Fsm?.Current == null)) return;
+            var status = disconnected ? DisconnectScene.Name : $"{Settings.Fsm.Current.StateName}/{model.Get("GameStatus", EFruitGameStatus.Unknown)}";
             var now = Clock.Elapsed.TotalSeconds;
             if (status == _lastStatus && now < _nextStatusAt) return;
             _lastStatus = status;
             _nextStatusAt = now + 1;
-            Console.WriteLine(StatusLine(status));
+            Console.WriteLine(disconnected ? $"[{now,6:0.0}s] in the Disconnect scene, waiting for the server" : StatusLine(status));
         }
 
         private static string StatusLine(string status)

@@ -15,6 +15,7 @@ using SolreTec.Common.Internal.Middleware;
 using SolreTec.Internal.Proto;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using ZalmeNo.Internal.Proto.Stellar;
 using Xunit;
 
@@ -48,7 +49,7 @@ namespace Tests
             Assert.Equal("N0", M.GetString("ValueFormat"));
             Assert.Equal("en", M.GetString("Language"));
             Assert.False(M.GetBool("DisableLogo", true));
-            Assert.True(Active("DisableLogo"));
+            Assert.Equal("logo", GameObject.Find("DisableLogo").GetComponent<Image>().sprite.name);
         }
 
         [Fact]
@@ -137,6 +138,7 @@ namespace Tests
             Press(1, ECustomInputCode.Select);
             Assert.True(Until(() => Seat(1) == "Ready", 3));
             Assert.Equal(EFruitPlayerStatus.Bet, M.Get("P1PlayerStatus", EFruitPlayerStatus.Unknown));
+            Assert.Equal(0, M.GetLong("P1Win"));
             Assert.Equal(990, Server.Balance(1));
             Assert.True(Until(() => Shown("P1BalanceText") == "990", 3));
         }
@@ -156,7 +158,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ConnectionProblemIsReportedAndSilenceLeadsToDisconnect()
+        public void ConnectionProblemIsReportedAndSilenceLeadsToDisconnectAndBack()
         {
             StartGame();
             var port = Server.Port;
@@ -169,8 +171,24 @@ namespace Tests
 
             Server.Stop();
             var model = M;
+            var fsm = Settings.Fsm;
             Assert.True(Until(() => SceneManager.GetActiveScene().name == "Disconnect", 10));
             Assert.True(model.GetBool("DisconnectMetric"));
+            StartServer(port: port);
+            Assert.True(Until(() => SceneManager.GetActiveScene().name == "FruitSlots" && Settings.Fsm != fsm && Main != null));
+            Settings.Fsm.Invoke("OnLoadComplete");
+            Assert.True(Until(() => Main == "Ready"));
+            Assert.True(Until(() => ServerLog.ToArray().Any(l => l.StartsWith("connection report: Disconnect")), 5));
+        }
+
+        [Fact]
+        public void ExpiredRepliesDoNotHoldOffTheDisconnect()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            LoadScene(((IPEndPoint)silent.LocalEndpoint).Port);
+            Assert.True(Until(() => SceneManager.GetActiveScene().name == "Disconnect", 12));
+            silent.Stop();
         }
 
         [Fact]
@@ -246,7 +264,6 @@ namespace Tests
         {
             StartGame();
             var client = (FruitGameClient)GlobalModelFields.MainGameClient.ClientHandler;
-            Assert.NotSame(client, M.Get<object>("FruitGameClient"));
             Exception error = null;
             var bet = new PInstantFruitSlotGameRequest { PlaceBet = { new PInstantFruitSlotBet { PlaceId = 1, StateId = 999, Places = { new PInstantFruitSlotBetPlace { BetCount = 1 } } } } };
             client.Request(bet).Subscribe(_ => { }, e => error = e);

@@ -214,11 +214,11 @@ namespace SolreTec.Common
                             {
                                 return;
                             }
-                            // Any non-null response, even an expired one, resets the timer. Only
-                            // unexpired responses with balances reach ApplyResponse.
-                            ResponseLastTime = DateTime.Now;
+                            // Only an unexpired response resets the timer, and only one with
+                            // balances reaches ApplyResponse.
                             if (res.IsExpired)
                                 return;
+                            ResponseLastTime = DateTime.Now;
                             if (res.Balances == null)
                             {
                                 Log.Warn($"res.Balances IS NULL {res}");

@@ -58,6 +58,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
                     res =>
                     {
                         BalanceOffset = -(long)res.ResponseDouble.Win;
+                        Win = (long)res.ResponseDouble.Win;
                         Parent.Change(res.ResponseDouble.Win > 0 ? "RiskWin" : "LoseState");
                     },
                     err =>

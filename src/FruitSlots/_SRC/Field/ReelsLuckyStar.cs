@@ -1,13 +1,11 @@
 using org.ElvoMex.Core;
 using UnityEngine;
 
-namespace FruitSlots._SRC.Field
-{
+namespace FruitSlots._SRC.Field {
     /// <summary>
     /// A star that flies from one position to another in TimePlayAnim seconds, then hides.
     /// </summary>
-    public class ReelsLuckyStar : MonoBehaviourTool
-    {
+    public class ReelsLuckyStar : MonoBehaviourTool {
         [SerializeField] private float _timePlayAnim = 0.6f;
 
         private Vector3 _from;
@@ -17,13 +15,11 @@ namespace FruitSlots._SRC.Field
         public float TimePlayAnim => _timePlayAnim;
         public bool IsPlaying { get; private set; }
 
-        public ReelsLuckyStar()
-        {
+        public ReelsLuckyStar() {
             AddUpdate(UpdateThis);
         }
 
-        public void Play(Vector3 from, Vector3 to)
-        {
+        public void Play(Vector3 from, Vector3 to) {
             _from = from;
             _to = to;
             _elapsed = 0;
@@ -32,8 +28,7 @@ namespace FruitSlots._SRC.Field
             gameObject.SetActive(true);
         }
 
-        private void UpdateThis()
-        {
+        private void UpdateThis() {
             if (!IsPlaying) return;
             _elapsed += Time.deltaTime;
             transform.position = Vector3.Lerp(_from, _to, _timePlayAnim <= 0 ? 1 : _elapsed / _timePlayAnim);

@@ -3,20 +3,17 @@ using System.Linq;
 using org.ElvoMex.Core;
 using UnityEngine;
 
-namespace FruitSlots._SRC.Field
-{
+namespace FruitSlots._SRC.Field {
     /// <summary>
     /// The lucky stars that fly from the stop sector to each lucky sector.
     /// </summary>
-    public class ReelsLuckyStarPool : MonoBehaviourTool
-    {
+    public class ReelsLuckyStarPool : MonoBehaviourTool {
         [SerializeField] private List<ReelsLuckyStar> _stars;
 
         /// <summary>
         /// A star not in flight, or the first one when all are flying.
         /// </summary>
-        public ReelsLuckyStar GetItem()
-        {
+        public ReelsLuckyStar GetItem() {
             return _stars.FirstOrDefault(s => !s.IsPlaying) ?? _stars[0];
         }
     }

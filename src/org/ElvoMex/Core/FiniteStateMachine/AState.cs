@@ -25,7 +25,7 @@ namespace org.ElvoMex.Core.FiniteStateMachine
         protected void Bind<T>(string name, Action<T> handler) => _events.Add(Event.Create(name, handler));
         protected void Bind<T1, T2>(string name, Action<T1, T2> handler) => _events.Add(Event.Create(name, handler));
 
-        internal void Enter()
+        internal void EnterState()
         {
             ResetLoops();
             foreach (var action in _enter)

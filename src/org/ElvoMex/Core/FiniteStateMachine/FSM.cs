@@ -32,7 +32,7 @@ namespace org.ElvoMex.Core.FiniteStateMachine
             var previous = Current;
             previous?.Exit();
             Current = next;
-            next.Enter();
+            next.EnterState();
         }
 
         public void DoUpdate(float time)
