@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using log4net.Appender;
 using log4net.Config;
@@ -125,6 +126,14 @@ namespace Tests
             State(PEventGameState.Lose, 2500);
             State(PEventGameState.Play, 2600);
             Assert.Single(shown);
+
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            GlobalModel.Set("IdleUfoConfig", "1.5;2.5;100;400;100");
+            CultureInfo.CurrentCulture = culture;
+            State(PEventGameState.Lose, 2700);
+            State(PEventGameState.Play, 2800);
+            Assert.InRange(shown[1], 22, 37);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Tests
     public class ToolsTests : EngineTest
     {
         [Fact]
-        public void WebPlatformServiceReportsThisMachineAsDesktop()
+        public void WebPlatformServiceReportsThisMachineAsDesktopAndAPhoneBrowserAsMobile()
         {
             GlobalModel.Set("IsMobile", true);
             var first = new GameObject("Platform").AddComponent<WebPlatformService>();
@@ -30,6 +30,16 @@ namespace Tests
             Assert.True(first.IsPC());
             Assert.Equal("Desktop", first.GetMobileType());
             Assert.False(WebPlatformService.IsPlatformPWA());
+            Assert.Equal(new Vector2Int(1920, 1080), first.GetScreenSize());
+            Assert.Equal(1920f / 1080, first.GetAspectRatio());
+
+            var platform = Application.platform;
+            Application.platform = RuntimePlatform.WebGLPlayer;
+            Application.isMobilePlatform = true;
+            first.DetectPlatform();
+            Assert.True(GlobalModel.GetBool("IsMobile"));
+            Application.platform = platform;
+            Application.isMobilePlatform = false;
         }
 
         [Fact]

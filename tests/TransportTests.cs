@@ -28,14 +28,16 @@ namespace Tests
         }
 
         [Fact]
-        public void TransportSendsAndReceivesLengthPrefixedFrames()
+        public void TransportFramesMessagesReportsADropAtOnceAndStaysClosedOnDisconnect()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var received = new ConcurrentQueue<string>();
             var connected = 0;
+            var disconnected = 0;
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var transport = new NativeTcpTransport();
-            transport.Init(new TcpConfig { Port = ((IPEndPoint)listener.LocalEndpoint).Port }, () => connected++, () => { },
+            transport.Init(new TcpConfig { Port = port }, () => connected++, () => disconnected++,
                 data => received.Enqueue(Encoding.UTF8.GetString(data.Array, data.Offset, data.Count)));
             using var peer = listener.AcceptTcpClient();
             var stream = peer.GetStream();
@@ -57,7 +59,22 @@ namespace Tests
             Assert.True(Wait(() => received.Count == 3));
             Assert.Equal(new[] { "one", "two", "three" }, received);
 
+            var dropped = DateTime.Now;
+            peer.Close();
+            Assert.True(Wait(() => disconnected == 1));
+            Assert.True(DateTime.Now - dropped < TimeSpan.FromSeconds(1));
             transport.Dispose();
+
+            var stopped = new NativeTcpTransport();
+            stopped.Init(new TcpConfig { Port = port }, () => { }, () => { }, _ => { });
+            stopped.Disconnect();
+            Thread.Sleep(500);
+            while (listener.Pending())
+            {
+                using var late = listener.AcceptTcpClient();
+                late.ReceiveTimeout = 1000;
+                Assert.Equal(0, late.GetStream().Read(new byte[1], 0, 1));
+            }
             listener.Stop();
         }
 

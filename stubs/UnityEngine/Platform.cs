@@ -33,12 +33,17 @@ namespace UnityEngine
         WebGLPlayer,
     }
 
+    /// <summary>
+    /// This machine's platform, a desktop; a test may set another, such as a browser on a phone.
+    /// </summary>
     public static class Application
     {
-        public static RuntimePlatform platform =>
+        public static RuntimePlatform platform { get; set; } =
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer
             : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer
             : RuntimePlatform.LinuxPlayer;
+
+        public static bool isMobilePlatform { get; set; }
 
         public static string absoluteURL => "";
     }

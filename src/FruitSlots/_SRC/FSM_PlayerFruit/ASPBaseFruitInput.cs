@@ -31,11 +31,12 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
             // SelectSector.
             if (index == CurrentSelectIndex && !hard) return;
 
-            // Wraps around: past the end goes to 0, below 0 goes to the last index.
+            // Wraps around: past the end goes to 0, below 0 goes to the last index, or to 0 when
+            // there is none.
             CurrentSelectIndex = index >= SelectableSectors.Length
                 ? 0
                 : index < 0
-                    ? SelectableSectors.Length - 1
+                    ? Math.Max(SelectableSectors.Length - 1, 0)
                     : index;
             // With an empty SelectableSectors the index is 0 and out of range, so the sector
             // becomes -1.

@@ -42,16 +42,16 @@ namespace SolreTec.Common.Tools
                 GlobalModel.EventManager.Bind("OnMuteMusicFocusChanged", OnMuteMusicFocusChanged);
                 
                 OnMuteMusicFocusChanged();
-            }
             
-            // гарантируем включение при потере фокуса 
-            Path = Path.Create()
-                .Wait(1)
-                .Action(OnMuteMusicFocusChanged)
-                .Wait(5)
-                .Action(OnMuteMusicFocusChanged)
-                .Wait(10)
-                .Action(OnMuteMusicFocusChanged);
+                // гарантируем включение при потере фокуса 
+                Path = Path.Create()
+                    .Wait(1)
+                    .Action(OnMuteMusicFocusChanged)
+                    .Wait(5)
+                    .Action(OnMuteMusicFocusChanged)
+                    .Wait(10)
+                    .Action(OnMuteMusicFocusChanged);
+            }
         }
 
         private void OnMuteMusicFocusChanged()

@@ -13,7 +13,7 @@ namespace org.ElvoMex.ToolsWebGL
         public PlatformType CurrentPlatform { get; private set; } = PlatformType.Unknown;
         public string UserAgent { get; private set; } = string.Empty;
         public BrowserInfo BrowserDetails { get; private set; } = new BrowserInfo();
-        public DetailedDeviceInfo DeviceDetails { get; private set; } = new DetailedDeviceInfo();
+        public DetailedDeviceInfo DeviceDetails { get; private set; }
         public bool IsMobileByUserAgent { get; private set; }
         
         private static int IsPWA() { return 0; }
@@ -48,8 +48,8 @@ namespace org.ElvoMex.ToolsWebGL
         
         public void DetectPlatform()
         {
-            // The platform comes only from Application.platform here, so a WebGL build is always
-            // reported as PC, whatever browser or device it runs in.
+            // The platform comes from the engine; a WebGL build in a phone or tablet browser counts
+            // as mobile.
             CurrentPlatform = GetFallbackPlatform();
             // The "IsMobile" setting is written once per call; if CurrentPlatform changes later,
             // call DetectPlatform again to refresh it.
@@ -74,7 +74,7 @@ namespace org.ElvoMex.ToolsWebGL
             {
                 case RuntimePlatform.IPhonePlayer: return PlatformType.iOS;
                 case RuntimePlatform.Android: return PlatformType.Android;
-                case RuntimePlatform.WebGLPlayer: return PlatformType.PC;
+                case RuntimePlatform.WebGLPlayer: return Application.isMobilePlatform ? PlatformType.OtherMobile : PlatformType.PC;
                 case RuntimePlatform.WindowsPlayer: return PlatformType.PC;
                 case RuntimePlatform.OSXPlayer: return PlatformType.PC;
                 case RuntimePlatform.LinuxPlayer: return PlatformType.PC;
@@ -144,8 +144,7 @@ namespace org.ElvoMex.ToolsWebGL
         
         public Vector2Int GetScreenSize()
         {
-            // DeviceDetails starts out as a non-null default object, so this branch returns its
-            // fields and Screen size is used only once it is set to null.
+            // With no details from the browser, the screen size is Screen's.
             if (DeviceDetails != null)
                 return new Vector2Int(DeviceDetails.width, DeviceDetails.height);
             return new Vector2Int(Screen.width, Screen.height);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Settings;
@@ -78,7 +79,7 @@ namespace RocketGame.PilotCommon.Game.CommunityJackpot
                 return;
             }
             string[] arr = configString.Split(';');
-            if (arr.Length > MIN_MULT_INDEX && float.TryParse(arr[MIN_MULT_INDEX], out var minMult))
+            if (arr.Length > MIN_MULT_INDEX && float.TryParse(arr[MIN_MULT_INDEX], NumberStyles.Float, CultureInfo.InvariantCulture, out var minMult))
             {
                 _minMult = minMult;
             }
@@ -86,7 +87,7 @@ namespace RocketGame.PilotCommon.Game.CommunityJackpot
             {
                 _minMult = DEFAULT_MIN_MULT;
             }
-            if (arr.Length > MAX_MULT_INDEX && float.TryParse(arr[MAX_MULT_INDEX], out var maxMult))
+            if (arr.Length > MAX_MULT_INDEX && float.TryParse(arr[MAX_MULT_INDEX], NumberStyles.Float, CultureInfo.InvariantCulture, out var maxMult))
             {
                 _maxMult = maxMult;
             }

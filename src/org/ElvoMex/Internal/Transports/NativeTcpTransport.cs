@@ -99,7 +99,6 @@ namespace org.ElvoMex.Internal.Transports
         {
             _userDisconnected = true;
             _shouldBeConnected = false;
-            _isReconnecting = false;
             
             _cancellationTokenSource?.Cancel();
             
@@ -274,6 +273,13 @@ namespace org.ElvoMex.Internal.Transports
                 
                 _client.EndConnect(connectResult);
                 
+                // A Disconnect made while this worker was connecting keeps the link closed.
+                if (_userDisconnected)
+                {
+                    CloseConnection();
+                    return;
+                }
+                
                 lock (_clientLock)
                 {
                     _stream = _client.GetStream();
@@ -428,6 +434,7 @@ namespace org.ElvoMex.Internal.Transports
 
         private void CloseConnection()
         {
+            Thread readerThread;
             lock (_clientLock)
             {
                 try
@@ -439,18 +446,19 @@ namespace org.ElvoMex.Internal.Transports
                     _client?.Close();
                     _client?.Dispose();
                     _client = null;
-                    
-                    // Joining with a timeout means a reader blocked in Read cannot hang shutdown
-                    // for more than 2 s.
-                    if (_readerThread != null && _readerThread.IsAlive)
-                    {
-                        _readerThread.Join(THREAD_JOIN_TIMEOUT_MS);
-                        _readerThread = null;
-                    }
                 }
                 catch (Exception err)
                 {
                 }
+                readerThread = _readerThread;
+                _readerThread = null;
+            }
+            
+            // Joined outside _clientLock, which the reader takes, and never by the reader itself.
+            // The timeout means a reader blocked in Read cannot hang shutdown for more than 2 s.
+            if (readerThread != null && readerThread != Thread.CurrentThread && readerThread.IsAlive)
+            {
+                readerThread.Join(THREAD_JOIN_TIMEOUT_MS);
             }
         }
 
