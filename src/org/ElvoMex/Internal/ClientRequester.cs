@@ -264,21 +264,20 @@ namespace org.ElvoMex.Internal
         {
             try
             {
-                var crypted = Unpack(data);
-                crypted = Prepare(crypted);
+                var response = Prepare(Unpack(data));
                 
-                var trx = GetTrx(crypted);
+                var trx = GetTrx(response);
                 // Replies with no transaction id are server pushes and go to OnReceive; replies
                 // with an id are matched to a pending request.
                 if (trx == null || trx.Length == 0)
                 {
-                    LogResponse(crypted, "#b0b0d9", false);
-                    OnReceive?.Invoke(crypted);
+                    LogResponse(response, "#b0b0d9", false);
+                    OnReceive?.Invoke(response);
                 }
                 else
                 {
-                    LogResponse(crypted, "white", true);
-                    _responseProcessor.ProcessResponse(crypted);
+                    LogResponse(response, "white", true);
+                    _responseProcessor.ProcessResponse(response);
                 }
             }
             catch (Exception err)
@@ -315,16 +314,16 @@ namespace org.ElvoMex.Internal
                         
                         // The item is dequeued before Send, so a request that fails to send is
                         // lost, not retried.
-                        var seq = _requestsQueue.Dequeue();
-                        var requestData = Pack(seq.Request);
+                        var sendData = _requestsQueue.Dequeue();
+                        var requestData = Pack(sendData.Request);
                         
                         _lastRequestSend = DateTime.Now;
                         
                         _transport.Send(requestData);
                         IsFirstRequestAfterConnect = false;
                         
-                        TcpStats.LogOutbound(seq.Request.GetType().Name, requestData.Count);
-                        LogRequest(seq.Request);
+                        TcpStats.LogOutbound(sendData.Request.GetType().Name, requestData.Count);
+                        LogRequest(sendData.Request);
                     }
                 }
                 catch (Exception err)
@@ -338,14 +337,14 @@ namespace org.ElvoMex.Internal
         {
             // Decrypt the outer packet before looking at the compression flag, the reverse of the
             // order used in Pack.
-            var prepared = CryptoDecode(PHTTPPacket.Parser.ParseFrom(data.Array, data.Offset, data.Count));
+            var packet = CryptoDecode(PHTTPPacket.Parser.ParseFrom(data.Array, data.Offset, data.Count));
 
-            var decompressed = new RS();
-            if (prepared.Compression == PHTTPCompressionType.Gzip)
-                decompressed.MergeFrom(InternalUtils.Decompress(prepared.Payload));
+            var response = new RS();
+            if (packet.Compression == PHTTPCompressionType.Gzip)
+                response.MergeFrom(InternalUtils.Decompress(packet.Payload));
             else
-                decompressed.MergeFrom(prepared.Payload);
-            return decompressed;
+                response.MergeFrom(packet.Payload);
+            return response;
         }
     }
 }
