@@ -32,7 +32,7 @@ namespace org.ElvoMex.Internal.Transports
         /// </summary>
         private readonly CircularBuffer _messageBuffer = new CircularBuffer(16 * 1024);
         private readonly byte[] _readBuffer = new byte[8 * 1024];
-        private byte[] _sendBuffer = new byte[4 + 8 * 1024];
+        private byte[] _sendBuffer = new byte[4 + MAX_MESSAGE_SIZE];
         
         private const int CONNECTION_TIMEOUT_MS = 5000;
         private const int THREAD_JOIN_TIMEOUT_MS = 2000;
