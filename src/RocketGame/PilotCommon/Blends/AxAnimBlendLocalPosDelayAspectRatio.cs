@@ -22,11 +22,11 @@ namespace RocketGame.PilotCommon.Blends
         
         public override void Play()
         {
-            SetupAspectRationOptions();
+            SetupAspectRatioOptions();
             base.Play();
         }
 
-        private void SetupAspectRationOptions()
+        private void SetupAspectRatioOptions()
         {
             // Transform mode takes its points from the transforms, so the aspect-ratio points are
             // ignored there.
