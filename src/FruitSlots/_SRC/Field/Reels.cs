@@ -45,20 +45,20 @@ namespace FruitSlots._SRC.Field {
         /// </summary>
         private void Initialize() {
             var types = new[] {
-                (int) EFruitsType.Seven, (int) EFruitsType.Bar, (int) EFruitsType.Lemon,
-                (int) EFruitsType.Lemon, (int) EFruitsType.Plum, (int) EFruitsType.Plum,
-                (int) EFruitsType.Orange, (int) EFruitsType.Pineapple, (int) EFruitsType.Pineapple,
-                (int) EFruitsType.Watermelon, (int) EFruitsType.Plum, (int) EFruitsType.Seven,
-                (int) EFruitsType.Seven, (int) EFruitsType.Bar, (int) EFruitsType.Cherry,
-                (int) EFruitsType.Cherry, (int) EFruitsType.Plum, (int) EFruitsType.Orange,
-                (int) EFruitsType.Orange, (int) EFruitsType.Grapes, (int) EFruitsType.Grapes,
-                (int) EFruitsType.Double, (int) EFruitsType.Plum, (int) EFruitsType.Bar,
+                EFruitsType.Seven, EFruitsType.Bar, EFruitsType.Lemon,
+                EFruitsType.Lemon, EFruitsType.Plum, EFruitsType.Plum,
+                EFruitsType.Orange, EFruitsType.Pineapple, EFruitsType.Pineapple,
+                EFruitsType.Watermelon, EFruitsType.Plum, EFruitsType.Seven,
+                EFruitsType.Seven, EFruitsType.Bar, EFruitsType.Cherry,
+                EFruitsType.Cherry, EFruitsType.Plum, EFruitsType.Orange,
+                EFruitsType.Orange, EFruitsType.Grapes, EFruitsType.Grapes,
+                EFruitsType.Double, EFruitsType.Plum, EFruitsType.Bar,
             };
             var pays = new[] {
                 0, 0, 50, 0, 0, 3, 0, 0, 3, 0, 0, 3, 0, 0, 3, 0, 0, 3, 0, 3, 0, 0, 0, 3,
             };
             for (var i = 0; i < types.Length; i++) {
-                _sectors[i].Initialize((EFruitsType) types[i], pays[i]);
+                _sectors[i].Initialize(types[i], pays[i]);
             }
         }
 

@@ -184,7 +184,7 @@ namespace RocketGame.PilotCommon.Game.CommunityJackpot
                     var players = GlobalModel.GetInt("PlayersCount", 0);
 
                     rewardToShow = (long)(Model.Get<int[]>("BetArray", new[] { 1 }).Min() * players *
-                                          (float)Random.Range(_minMult, _maxMult));
+                                          Random.Range(_minMult, _maxMult));
                 }
 
                 LastUFOTime = state.CurrentTime;
