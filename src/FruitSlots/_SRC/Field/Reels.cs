@@ -20,7 +20,7 @@ namespace FruitSlots._SRC.Field {
         private uint[] _winSectors;
         private bool _isSpinning;
         private int _currentIdleAnimId;
-        private bool _stateActivated;
+        private bool _idleActive;
 
         public Reels() {
             AddStart(StartThis);
@@ -63,15 +63,15 @@ namespace FruitSlots._SRC.Field {
         }
 
         private void OnFieldIdleActiveChanged() {
-            var activeState = Model.GetBool("FieldIdleActive", false);
+            var idleActive = Model.GetBool("FieldIdleActive", false);
             // Acts only on a change of the flag, so repeated notifications do not start a second
             // idle coroutine.
-            if (activeState == _stateActivated) {
+            if (idleActive == _idleActive) {
                 return;
             }
 
-            _stateActivated = activeState;
-            if (activeState) {
+            _idleActive = idleActive;
+            if (idleActive) {
                 StartCoroutine(PlayIdleFieldAnimation());
             } else {
                 // Stops every coroutine on this component, including any running spin or stop
@@ -231,7 +231,7 @@ namespace FruitSlots._SRC.Field {
             // The idle animation starts on a random pattern (0, 1 or 2) and then cycles through
             // them in order.
             _currentIdleAnimId = UnityEngine.Random.Range(0, 3);
-            _stateActivated = true;
+            _idleActive = true;
             var currentStartIndex = 0;
             var timeIdleOpen = _idleCycleTime * 0.4f;
             var timeIdleClose = _idleCycleTime * 0.6f;
