@@ -51,12 +51,12 @@ namespace SolreTec.Common
             // Value, or a Place appears or disappears. Matching is by Place, so duplicate places
             // in one list are not told apart.
             if (_balances == null || _balances.Count != balances.Count ||
-                _balances.Any(betOld => balances.Any(betNew =>
-                    betOld.Place == betNew.Place && betOld.Value != betNew.Value))
-                || _balances.Any(betOld => balances.All(betNew =>
-                    betOld.Place != betNew.Place)) ||
-                balances.Any(betNew => _balances.All(betOld =>
-                    betNew.Place != betOld.Place)))
+                _balances.Any(oldBalance => balances.Any(newBalance =>
+                    oldBalance.Place == newBalance.Place && oldBalance.Value != newBalance.Value))
+                || _balances.Any(oldBalance => balances.All(newBalance =>
+                    oldBalance.Place != newBalance.Place)) ||
+                balances.Any(newBalance => _balances.All(oldBalance =>
+                    newBalance.Place != oldBalance.Place)))
             {
                 IsNeedLog = true;
             }
@@ -88,12 +88,12 @@ namespace SolreTec.Common
             if (jackpots == null || jackpots.Count == 0) return;
 
             if (_jackpots == null || _jackpots.Count != jackpots.Count ||
-                _jackpots.Any(betOld => jackpots.Any(betNew =>
-                    betOld.JackpotId == betNew.JackpotId && betOld.Accumulate != betNew.Accumulate))
-                || _jackpots.Any(betOld => jackpots.All(betNew =>
-                    betOld.JackpotId != betNew.JackpotId)) ||
-                jackpots.Any(betNew => _jackpots.All(betOld =>
-                    betNew.JackpotId != betOld.JackpotId)))
+                _jackpots.Any(oldJackpot => jackpots.Any(newJackpot =>
+                    oldJackpot.JackpotId == newJackpot.JackpotId && oldJackpot.Accumulate != newJackpot.Accumulate))
+                || _jackpots.Any(oldJackpot => jackpots.All(newJackpot =>
+                    oldJackpot.JackpotId != newJackpot.JackpotId)) ||
+                jackpots.Any(newJackpot => _jackpots.All(oldJackpot =>
+                    newJackpot.JackpotId != oldJackpot.JackpotId)))
             {
                 IsNeedLog = true;
             }
