@@ -80,12 +80,12 @@ namespace FruitSlots._SRC.Player
         /// </summary>
         private void TestShowWin()
         {
-            var t = new PInstantFruitSlotBet()
+            var bet = new PInstantFruitSlotBet()
             {
                 TotalBet = 100,
                 TotalWin = 1000
             };
-            t.Places.Add(new PInstantFruitSlotBetPlace[]
+            bet.Places.Add(new PInstantFruitSlotBetPlace[]
             {
                 new PInstantFruitSlotBetPlace()
                 {
@@ -103,7 +103,7 @@ namespace FruitSlots._SRC.Player
                     Win = 500
                 }
             });
-            OnShowWin(t);
+            OnShowWin(bet);
         }
 
         private void OnShowWin(PInstantFruitSlotBet win)
