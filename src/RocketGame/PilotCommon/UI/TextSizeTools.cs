@@ -44,10 +44,7 @@ namespace RocketGame.PilotCommon.UI
         private Vector2 CalculateTextSize(Vector2 maxDimensions) //возвращает размер блока для текста, прогоняя размер блока через текст
         {
             Vector2 preferredValues = Text.GetPreferredValues(maxDimensions.x, maxDimensions.y);
-            var predefRecWidth = Mathf.Min(preferredValues.x, maxDimensions.x);
-            var predefRecHeight = Mathf.Min(preferredValues.y, maxDimensions.y);
-
-            return new Vector2(predefRecWidth, predefRecHeight);
+            return new Vector2(Mathf.Min(preferredValues.x, maxDimensions.x), Mathf.Min(preferredValues.y, maxDimensions.y));
         }
 
         private void GetText()
